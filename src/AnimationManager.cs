@@ -26,6 +26,7 @@ class AnimationManager
 	public void AddAnimation(Animation anim)
 	{
 		anim.startTime_ = frame_;
+		piecesDone_ &= anim.message_ != null;
 		anims_.Add(anim);
 	}
 
@@ -37,6 +38,7 @@ class AnimationManager
 	}
 	public void Reset()
 	{
+		anims_.Clear();
 		frame_ = 0;
 		piecesDone_ = true;
 	}
@@ -54,5 +56,25 @@ class AnimationManager
 		xs = anim.srcX_;
 		x = (anim.dstX_ - xs) * pct + xs;
 		y = anim.srcY_ + pct * dy;
+	}
+
+	// Called once a frame; positions are in squares of cell pixels.
+	public void Draw(Graphics g, int cell)
+	{
+		frame_++;
+		piecesDone_ = true;
+		foreach (Animation anim in anims_.ToArray())
+		{
+			float x, y;
+			LinInterp(out x, out y, anim);
+			if (anim.message_ != null)
+				g.DrawString(anim.message_, new Font(FontFamily.GenericSansSerif, anim.fontSize_), new SolidBrush(anim.color_), x * cell, y * cell);
+			else
+				g.FillEllipse(new SolidBrush(anim.color_), x * cell + 4, y * cell + 4, cell - 8, cell - 8);
+			if (frame_ - anim.startTime_ >= anim.steps_)
+				anims_.Remove(anim);
+			else if (anim.message_ == null)
+				piecesDone_ = false;
+		}
 	}
 };

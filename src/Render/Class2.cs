@@ -78,6 +78,21 @@ internal class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void _invalid_parameter_noinfo();
 
+    static Module1()
+    {
+        ResetBestScore();
+        SavePreviousBestScore();
+        ResetMaxThreads();
+        ResetMinThreads();
+        ResetPlayerCount();
+        ResetBoardCapacity();
+        SetBestScoreInfinity();
+        CopyBestScore();
+        ResetSearchCapacity();
+        ResetSearchDepth();
+        ResetSearchLimit();
+    }
+
     internal static void ResetBestScore()
     {
         BestScore = double.PositiveInfinity;
@@ -148,8 +163,8 @@ internal class Module1
     {
         if (i >= 0)
         {
-            int width = *(int*)((byte*)state + 20);
-            int height = *(int*)((byte*)state + 24);
+            int width = *(int*)((byte*)state + sizeof(std.ck) + 4);
+            int height = *(int*)((byte*)state + sizeof(std.ck) + 8);
             if (width > i && j >= 0 && height > j)
             {
                 *GetVectorElementChecked((std.ck*)state, (uint)(width * j + i)) = val;
@@ -287,35 +302,35 @@ internal class Module1
 
     internal unsafe static void ClearGameState(Ataxx.BrainOne.GameState* state)
     {
-        uint* storage = (uint*)((byte*)state + 4);
-        uint first = storage[0];
-        if (first != 0u)
+        void** storage = (void**)((byte*)state + sizeof(void*));
+        void* first = storage[0];
+        if (first != null)
         {
-            delete((void*)first);
+            delete(first);
         }
-        storage[0] = 0u;
-        storage[1] = 0u;
-        storage[2] = 0u;
+        storage[0] = null;
+        storage[1] = null;
+        storage[2] = null;
     }
 
     internal unsafe static Ataxx.SquareType* GetVectorElement(std.ck* vector, uint position)
     {
-        Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + 4);
-        if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 8) - first))
+        Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + sizeof(void*));
+        if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 2 * sizeof(void*)) - first))
         {
             _invalid_parameter_noinfo();
         }
-        return *(Ataxx.SquareType**)((byte*)vector + 4) + position;
+        return *(Ataxx.SquareType**)((byte*)vector + sizeof(void*)) + position;
     }
 
     internal unsafe static Ataxx.SquareType* GetVectorElementChecked(std.ck* vector, uint position)
     {
-        Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + 4);
-        if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 8) - first))
+        Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + sizeof(void*));
+        if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 2 * sizeof(void*)) - first))
         {
             _invalid_parameter_noinfo();
         }
-        return *(Ataxx.SquareType**)((byte*)vector + 4) + position;
+        return *(Ataxx.SquareType**)((byte*)vector + sizeof(void*)) + position;
     }
 
     internal static void SetBestScoreInfinity()
