@@ -98,9 +98,9 @@ internal unsafe struct AtaxxGame
         List<Render.Move> moves = new List<Render.Move>();
         for (int i = 0; i < game->width * game->height; i++)
         {
+            int x = i % game->width, y = i / game->width;
             for (int j = 0; j < 25; j++)
             {
-                int x = i % game->width, y = i / game->width;
                 Render.Move move = new Render.Move { srcX = x, srcY = y, dstX = x + j % 5 - 2, dstY = y + j / 5 - 2 };
                 if (Step(game, color, move) != 0)
                 {

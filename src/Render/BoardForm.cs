@@ -129,9 +129,9 @@ internal unsafe class BoardForm : Form
         {
             return;
         }
-        int yellow = AtaxxGame.Count(game, SquareType.Yellow), white = AtaxxGame.Count(game, SquareType.White);
         if (AtaxxGame.Moves(game, color).Count == 0)
         {
+            int yellow = AtaxxGame.Count(game, SquareType.Yellow), white = AtaxxGame.Count(game, SquareType.White);
             toMove = SquareType.Empty;
             Say((yellow > white ? "Yellow wins " : white > yellow ? "White wins " : "Draw ") + Math.Max(yellow, white) + "-" + Math.Min(yellow, white), 100000);
         }
