@@ -31,6 +31,7 @@ internal unsafe class BoardForm : Form
         menu.Items.Add("Brain Two", null, ChooseBrainTwo);
         Controls.Add(menu);
         ClientSize = new Size(7 * Cell, 7 * Cell + menu.Height);
+        // Module1.Game is [FixedAddressValueType], so its address outlives this block.
         fixed (AtaxxGame* pointer = &Module1.Game)
         {
             game = pointer;
