@@ -26,7 +26,7 @@ internal unsafe struct AtaxxGame
 {
     internal int width;
     internal int height;
-    internal std.ck squares;
+    internal std.vector squares;
 
     internal static void NewGame(AtaxxGame* game)
     {
@@ -34,7 +34,7 @@ internal unsafe struct AtaxxGame
         game->height = 7;
         if (game->squares.first == null)
         {
-            std.ck.Allocate(&game->squares, 49);
+            std.vector.Allocate(&game->squares, 49);
         }
         for (int i = 0; i < 49; i++)
         {

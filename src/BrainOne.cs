@@ -7,7 +7,7 @@ internal unsafe struct BrainOne
 
     internal struct GameState
     {
-        internal std.ck squares;
+        internal std.vector squares;
         internal SquareType toMove;
         internal int width;
         internal int height;
@@ -20,7 +20,7 @@ internal unsafe struct BrainOne
         double best = -Module1.BestScore;
         Module1.ResetNodeCounter();
         Module1.BrainMove.srcX = -1;
-        std.ck.Allocate(&state->squares, game->width * game->height);
+        std.vector.Allocate(&state->squares, game->width * game->height);
         state->toMove = color;
         state->width = game->width;
         state->height = game->height;

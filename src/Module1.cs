@@ -131,7 +131,7 @@ internal class Module1
             int height = *(int*)((byte*)game + 4);
             if (width > x && y >= 0 && height > y)
             {
-                *GetVectorElementChecked((std.ck*)((byte*)game + 8), (uint)(width * y + x)) = piece;
+                *GetVectorElementChecked((std.vector*)((byte*)game + 8), (uint)(width * y + x)) = piece;
             }
         }
     }
@@ -146,7 +146,7 @@ internal class Module1
                 int height = *(int*)((byte*)game + 4);
                 if (y >= 0 && height > y)
                 {
-                    return *GetVectorElement((std.ck*)((byte*)game + 8), (uint)(width * y + x));
+                    return *GetVectorElement((std.vector*)((byte*)game + 8), (uint)(width * y + x));
                 }
                 return Ataxx.SquareType.Blocked;
             }
@@ -163,11 +163,11 @@ internal class Module1
     {
         if (i >= 0)
         {
-            int width = *(int*)((byte*)state + sizeof(std.ck) + 4);
-            int height = *(int*)((byte*)state + sizeof(std.ck) + 8);
+            int width = *(int*)((byte*)state + sizeof(std.vector) + 4);
+            int height = *(int*)((byte*)state + sizeof(std.vector) + 8);
             if (width > i && j >= 0 && height > j)
             {
-                *GetVectorElementChecked((std.ck*)state, (uint)(width * j + i)) = val;
+                *GetVectorElementChecked((std.vector*)state, (uint)(width * j + i)) = val;
             }
         }
     }
@@ -313,7 +313,7 @@ internal class Module1
         storage[2] = null;
     }
 
-    internal unsafe static Ataxx.SquareType* GetVectorElement(std.ck* vector, uint position)
+    internal unsafe static Ataxx.SquareType* GetVectorElement(std.vector* vector, uint position)
     {
         Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + sizeof(void*));
         if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 2 * sizeof(void*)) - first))
@@ -323,7 +323,7 @@ internal class Module1
         return *(Ataxx.SquareType**)((byte*)vector + sizeof(void*)) + position;
     }
 
-    internal unsafe static Ataxx.SquareType* GetVectorElementChecked(std.ck* vector, uint position)
+    internal unsafe static Ataxx.SquareType* GetVectorElementChecked(std.vector* vector, uint position)
     {
         Ataxx.SquareType* first = *(Ataxx.SquareType**)((byte*)vector + sizeof(void*));
         if (first == null || position >= (uint)(*(Ataxx.SquareType**)((byte*)vector + 2 * sizeof(void*)) - first))

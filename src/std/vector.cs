@@ -2,8 +2,8 @@ using System.Runtime.InteropServices;
 
 namespace std;
 
-// std::vector<SquareType> in the original's layout.
-internal unsafe struct ck
+// std::vector<SquareType>: allocator word, then first, last and end.
+internal unsafe struct vector
 {
     internal void* allocator;
     internal Ataxx.SquareType* first;
@@ -11,7 +11,7 @@ internal unsafe struct ck
     internal Ataxx.SquareType* end;
 
     // malloc'd (AllocHGlobal under Mono), as Module1.delete frees it.
-    internal static void Allocate(ck* vector, int count)
+    internal static void Allocate(vector* vector, int count)
     {
         vector->first = (Ataxx.SquareType*)Marshal.AllocHGlobal(count * sizeof(Ataxx.SquareType));
         vector->last = vector->end = vector->first + count;
