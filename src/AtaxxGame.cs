@@ -18,7 +18,7 @@ internal unsafe struct Brain
             return Module1.BrainTwoMove;
         }
         BrainOne.Think((BrainOne*)brain, game, color);
-        return Module1.BrainMove;
+        return Module1.BrainOneMove;
     }
 }
 

@@ -19,7 +19,7 @@ internal unsafe struct BrainOne
         GameState* state = &brainOne->state;
         double best = -Module1.BestScore;
         Module1.ResetNodeCounter();
-        Module1.BrainMove.srcX = -1;
+        Module1.BrainOneMove.srcX = -1;
         std.vector.Allocate(&state->squares, game->width * game->height);
         state->toMove = color;
         state->width = game->width;
@@ -37,7 +37,7 @@ internal unsafe struct BrainOne
             if (score > best)
             {
                 best = score;
-                Module1.BrainMove = move;
+                Module1.BrainOneMove = move;
             }
         }
         Module1.ClearGameState(state);

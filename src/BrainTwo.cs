@@ -17,7 +17,7 @@ internal unsafe struct BrainTwo
     {
         public bool Equals(BitBoard left, BitBoard right)
         {
-            return !Module1.IsBitBoardLess(&left, &right) && !Module1.IsBitBoardLess(&right, &left);
+            return !Module1.IsBitBoardGreater(&left, &right) && !Module1.IsBitBoardGreater(&right, &left);
         }
 
         public int GetHashCode(BitBoard board)

@@ -23,7 +23,7 @@ internal class Module1
     internal static volatile bool StopRequested;
 
     [FixedAddressValueType]
-    internal static Render.Move BrainMove;
+    internal static Render.Move BrainOneMove;
 
     [FixedAddressValueType]
     internal static Ataxx.AtaxxGame Game;
@@ -173,7 +173,7 @@ internal class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool IsBitBoardLess(Ataxx.BrainTwo.BitBoard* left, Ataxx.BrainTwo.BitBoard* right)
+    internal unsafe static bool IsBitBoardGreater(Ataxx.BrainTwo.BitBoard* left, Ataxx.BrainTwo.BitBoard* right)
     {
         uint* leftWords = (uint*)left;
         uint* rightWords = (uint*)right;
