@@ -50,12 +50,9 @@ class AnimationManager
 
 	private void LinInterp( out float x, out float y, Animation anim)
 	{
-		int xs;
-		float dy = anim.dstY_ - anim.srcY_;
 		float pct = (float) (frame_ - anim.startTime_) / (anim.steps_ + 1);
-		xs = anim.srcX_;
-		x = (anim.dstX_ - xs) * pct + xs;
-		y = anim.srcY_ + pct * dy;
+		x = (anim.dstX_ - anim.srcX_) * pct + anim.srcX_;
+		y = anim.srcY_ + pct * (anim.dstY_ - anim.srcY_);
 	}
 
 	// Called once a frame; positions are in squares of cell pixels.
@@ -77,4 +74,4 @@ class AnimationManager
 				piecesDone_ = false;
 		}
 	}
-};
+}
