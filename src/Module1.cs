@@ -320,7 +320,7 @@ internal class Module1
         {
             _invalid_parameter_noinfo();
         }
-        return *(Ataxx.SquareType**)((byte*)vector + sizeof(void*)) + position;
+        return first + position;
     }
 
     internal unsafe static Ataxx.SquareType* GetVectorElementChecked(std.vector* vector, uint position)
@@ -330,7 +330,7 @@ internal class Module1
         {
             _invalid_parameter_noinfo();
         }
-        return *(Ataxx.SquareType**)((byte*)vector + sizeof(void*)) + position;
+        return first + position;
     }
 
     internal static void SetBestScoreInfinity()
